@@ -1,0 +1,8 @@
+namespace EmbeddedBrowser.Interfaces {
+
+    public interface IJavascriptBindingObject {
+        string Name { get; }
+        object Object { get; }
+        bool IsAsync { get; }
+    }
+}
