@@ -204,7 +204,7 @@ namespace EmbeddedBrowser.Offscreen
                 return new JavascriptResponse(false, "Unable to execute Javascript in the browser.", null);
             }
 
-            var response = await _browser.EvaluateScriptAsync(timeout, script, new object[0]);
+            var response = await _browser.EvaluateScriptAsync(script, timeout);
 
             return new JavascriptResponse(
                 response.Success,

@@ -23,8 +23,10 @@ namespace EmbeddedBrowser
                     case BrowserControlType.WinForms:
                         return ((WinForms.BrowserControl)browser)._browser.ResourceHandlerFactory as DefaultResourceHandlerFactory;
 
+#if WPF
                     case BrowserControlType.Wpf:
                         return ((Wpf.BrowserControl)browser)._browser.ResourceHandlerFactory as DefaultResourceHandlerFactory;
+#endif
                 }
             }
             catch { }
@@ -86,9 +88,11 @@ namespace EmbeddedBrowser
                         RegisterJavascriptWithCefBrowser(bindingObject, ((WinForms.BrowserControl)browser)._browser);
                         return true;
 
+#if WPF
                     case BrowserControlType.Wpf:
                         RegisterJavascriptWithCefBrowser(bindingObject, ((Wpf.BrowserControl)browser)._browser);
                         return true;
+#endif
                 }
             }
             catch { }

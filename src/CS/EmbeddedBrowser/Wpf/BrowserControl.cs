@@ -20,7 +20,7 @@ using JavascriptResponse = EmbeddedBrowser.Classes.JavascriptResponse;
 namespace EmbeddedBrowser.Wpf
 {
     [PermissionSet(SecurityAction.InheritanceDemand, Name = "FullTrust")]
-    public partial class BrowserControl : UserControl, IWpfBrowserControl
+    public partial class BrowserControl : UserControl, IBrowserControl, IWpfBrowserControl
     {
         internal ChromiumWebBrowser _browser;
 
@@ -308,7 +308,7 @@ namespace EmbeddedBrowser.Wpf
                 return new JavascriptResponse(false, "Unable to execute Javascript in the browser.", null);
             }
 
-            var response = await _browser.EvaluateScriptAsync(timeout, script);
+            var response = await _browser.EvaluateScriptAsync(script, timeout);
 
             return new JavascriptResponse(response.Success, response.Message, response.Result);
         }

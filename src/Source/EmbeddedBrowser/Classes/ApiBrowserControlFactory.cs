@@ -404,6 +404,27 @@ namespace EmbeddedBrowser.Classes
                     ignoreDefaults: ignoreDefaults);
         }
 
+        /// <summary>
+        /// Every overload inherited from BrowserControlFactory ends here: creates an API browser control
+        /// carrying the factory's default API request clients (unless ignoreDefaults is set).
+        /// </summary>
+        protected internal override IBrowserControl CreateBrowserControl(
+            BrowserControlType controlType,
+            string address,
+            ILoadableHtml loadableHtml,
+            IJavascriptBindingObject bindingObject,
+            bool ignoreDefaults = false)
+        {
+            return
+                CreateBrowserControl(
+                    apiRequestClient: null,
+                    controlType: controlType,
+                    address: address,
+                    loadableHtml: loadableHtml,
+                    bindingObject: bindingObject,
+                    ignoreDefaults: ignoreDefaults);
+        }
+
         internal IBrowserControl CreateBrowserControl(
             IHttpClient apiRequestClient,
             BrowserControlType controlType,
@@ -501,8 +522,10 @@ namespace EmbeddedBrowser.Classes
                     return (new EmbeddedBrowser.Offscreen.ApiBrowserControl(apiRequestClients, address, loadableHtml, bindingObjectCollection));
                 case BrowserControlType.WinForms:
                     return (new EmbeddedBrowser.WinForms.ApiBrowserControl(apiRequestClients, address, loadableHtml, bindingObjectCollection));
+#if WPF
                 case BrowserControlType.Wpf:
                     return (new EmbeddedBrowser.Wpf.ApiBrowserControl(apiRequestClients, address, loadableHtml, bindingObjectCollection));
+#endif
                 default:
                     throw new InvalidOperationException("BrowserControlType is not defined for the factory. A type must be specified either as a default, or with the browser creation call.");
             }

@@ -468,8 +468,10 @@ namespace EmbeddedBrowser.Classes
                     return (new EmbeddedBrowser.Offscreen.BrowserControl(address, loadableHtml, bindingObjectCollection));
                 case BrowserControlType.WinForms:
                     return (new EmbeddedBrowser.WinForms.BrowserControl(address, loadableHtml, bindingObjectCollection));
+#if WPF
                 case BrowserControlType.Wpf:
                     return (new EmbeddedBrowser.Wpf.BrowserControl(address, loadableHtml, bindingObjectCollection));
+#endif
                 default:
                     throw new InvalidOperationException("BrowserControlType is not defined for the factory. A type must be specified either as a default, or with the browser creation call.");
             }
