@@ -294,16 +294,13 @@ namespace CefSharp
         private bool AllowCertificate(string url, X509Certificate2 certificate, SslPolicyErrors errors, CancellationToken token)
         {
             var status = (CertStatus)0;
-            var errorCode = CefErrorCode.CertInvalid;
             if ((errors & SslPolicyErrors.RemoteCertificateNameMismatch) != 0)
             {
                 status |= CertStatus.CommonNameInvalid;
-                errorCode = CefErrorCode.CertCommonNameInvalid;
             }
             if ((errors & SslPolicyErrors.RemoteCertificateChainErrors) != 0)
             {
                 status |= CertStatus.AuthorityInvalid;
-                errorCode = CefErrorCode.CertAuthorityInvalid;
             }
             if ((errors & SslPolicyErrors.RemoteCertificateNotAvailable) != 0)
             {
@@ -312,7 +309,7 @@ namespace CefSharp
 
             var callback = new RequestCallback();
             var requestHandler = _owner.RequestHandler;
-            if (requestHandler == null || !requestHandler.OnCertificateError(_owner, null, errorCode, url, new SslInfo(status, certificate), callback))
+            if (requestHandler == null || !requestHandler.OnCertificateError(_owner, null, CefErrorCode.CertInvalid, url, new SslInfo(status, certificate), callback))
             {
                 return false;
             }

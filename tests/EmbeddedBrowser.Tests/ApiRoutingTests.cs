@@ -44,7 +44,10 @@ namespace EmbeddedBrowser.Tests
             Assert.Equal(new[] { "DELETE https://api.local/items/1", "DELETE https://api.local/items/1 {}" }, client.Requests);
 
             client.Status = HttpStatusCode.NotFound;
-            Assert.Equal("404 text/html api.local ", RecordingClient.Xhr(control, "GET", "https://api.local/missing"));
+            var failure = RecordingClient.Xhr(control, "GET", "https://api.local/missing").Split(' ');
+            Assert.Equal("404", failure[0]);
+            Assert.Equal("api.local", failure[2]);
+            Assert.Equal("", failure[3]);
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using EmbeddedBrowser.Classes;
-using EmbeddedBrowser.Interfaces;
 using Xunit;
 
 namespace EmbeddedBrowser.Tests

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Windows.Forms;
 using EmbeddedBrowser.Classes;
 using EmbeddedBrowser.WinForms;
 using Xunit;

@@ -29,9 +29,9 @@ namespace EmbeddedBrowser.FromCefSharp.Handler
         }
 
         /// <summary>
-        /// Called for a url whose scheme the browser doesn't handle.
+        /// Called for a url whose scheme the browser has no handler for.
         /// </summary>
-        /// <returns>True lets the system launch the url; false does nothing.</returns>
+        /// <returns>True refuses the url; false leaves it to the browser, which launches nothing.</returns>
         public virtual bool OnProtocolExecution(IWebBrowser browserControl, IBrowser browser, string url)
         {
             return false;
