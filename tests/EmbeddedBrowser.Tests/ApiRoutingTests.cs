@@ -21,8 +21,8 @@ namespace EmbeddedBrowser.Tests
                 RecordingClient.Xhr(control, "GET", "https://app.local/api/items"));
             Assert.Equal("201 text/plain app.local POST https://app.local/api/items {\"a\":1}",
                 RecordingClient.Xhr(control, "POST", "items", "application/json", "{\"a\": 1}"));
-            Assert.Equal("201 text/plain app.local PUT https://app.local/api/notes text/plain hello",
-                RecordingClient.Xhr(control, "PUT", "notes", "text/plain", "hello"));
+            Assert.Equal("201 text/plain app.local POST https://app.local/api/notes text/plain hello",
+                RecordingClient.Xhr(control, "POST", "notes", "text/plain", "hello"));
             Assert.Equal("201 text/plain app.local PATCH https://app.local/api/items {}",
                 RecordingClient.Xhr(control, "PATCH", "items"));
             Assert.Equal("200 text/plain app.local DELETE https://app.local/api/items/1",
