@@ -42,14 +42,20 @@ namespace EmbeddedBrowser.Tests
 
     internal static class Wait
     {
-        /// <summary>Pumps this thread's window messages until the condition holds.</summary>
+        /// <summary>
+        /// Waits until the condition holds, pumping the window messages of this thread's own windows
+        /// (only those: Mono's X11 driver races with the dialogs other threads show).
+        /// </summary>
         public static void Until(Func<bool> condition)
         {
             var deadline = DateTime.UtcNow.AddSeconds(15);
             while (!condition())
             {
                 Assert.True(DateTime.UtcNow < deadline, "Timed out waiting.");
-                Application.DoEvents();
+                if (Dialogs.OpenForms().Any(form => !form.InvokeRequired))
+                {
+                    Application.DoEvents();
+                }
                 Thread.Sleep(10);
             }
         }
@@ -95,15 +101,24 @@ namespace EmbeddedBrowser.Tests
             Form dialog = null;
             Wait.Until(() => (dialog = OpenForms().FirstOrDefault(form => form.Text == caption && form.Visible)) != null);
             string message = null;
-            dialog.Invoke((Action)(() =>
-            {
-                message = dialog.Controls.Find("messageBox", true)[0].Text;
-                dialog.Controls.Find("buttonPanel", true)[0].Controls.Cast<Button>().First(b => b.Text == button).PerformClick();
-            }));
+            Wait.Until(() => (message = (string)dialog.Invoke((Func<string>)(() => MessageOf(dialog)))) != null);
+            dialog.Invoke((Action)(() => dialog.Controls.Find("buttonPanel", true)[0].Controls.Cast<Button>().First(b => b.Text == button).PerformClick()));
             return message;
         }
 
-        private static IEnumerable<Form> OpenForms()
+        private static string MessageOf(Form dialog)
+        {
+            try
+            {
+                return dialog.Controls.Find("messageBox", true)[0].Text;
+            }
+            catch (NullReferenceException)
+            {
+                return null; // Mono's RichTextBox, laid out again while the dialog opens, can't tell its text yet
+            }
+        }
+
+        public static IEnumerable<Form> OpenForms()
         {
             try
             {
