@@ -220,7 +220,7 @@ namespace EmbeddedBrowser.Internal
             if (!BrowserSchemes.Contains(GetScheme(url)))
             {
                 // Some other scheme that is not handled by the application or browser
-                return true;
+                return false;
             }
 
             return base.OnProtocolExecution(browserControl, browser, url);

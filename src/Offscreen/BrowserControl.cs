@@ -15,7 +15,7 @@ namespace EmbeddedBrowser.Offscreen
     /// <summary>
     /// Browser that renders content to a Bitmap - no UI of its own.
     /// </summary>
-    public class BrowserControl : IBrowserControl
+    public class BrowserControl : IBrowserControl, IDisposable
     {
         #region Constructors
 
@@ -182,6 +182,12 @@ namespace EmbeddedBrowser.Offscreen
             _browser.Reload(ignoreCache);
         }
 
+        public void Dispose()
+        {
+            _browser.LoadingStateChanged -= OnLoadingStateChanged;
+            _browser.Dispose();
+        }
+
         public async Task<JavascriptResponse> EvaluateScriptAsync(TimeSpan? timeout, string methodName, params object[] args)
         {
             if (!CanExecuteJavascript)
@@ -282,13 +288,20 @@ namespace EmbeddedBrowser.Offscreen
             }
             else
             {
+                var done = 0;
                 EventHandler oneTimeOnInitialize = null;
                 oneTimeOnInitialize = (s, e) =>
                 {
-                    oneTimeAction();
                     _browser.BrowserInitialized -= oneTimeOnInitialize;
+                    if (System.Threading.Interlocked.Exchange(ref done, 1) == 0) oneTimeAction();
                 };
                 _browser.BrowserInitialized += oneTimeOnInitialize;
+
+                // the browser initializes on its own thread: it may have done so since the check above
+                if (_browser.IsBrowserInitialized)
+                {
+                    oneTimeOnInitialize(this, EventArgs.Empty);
+                }
             }
         }
 

@@ -48,7 +48,7 @@ namespace CefSharp
         /// <summary>Called for an https certificate that failed validation; true means the callback will be answered.</summary>
         bool OnCertificateError(IWebBrowser browserControl, IBrowser browser, CefErrorCode errorCode, string requestUrl, ISslInfo sslInfo, IRequestCallback callback);
 
-        /// <summary>Called for a url whose scheme the browser has no handler for; true refuses it. The stand-in launches nothing.</summary>
+        /// <summary>Called for a url whose scheme the browser has no handler for; true lets the system's handler open it. The stand-in launches nothing.</summary>
         bool OnProtocolExecution(IWebBrowser browserControl, IBrowser browser, string url);
     }
 

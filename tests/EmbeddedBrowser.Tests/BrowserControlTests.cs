@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Threading;
 using EmbeddedBrowser.Classes;
 using Xunit;
 
@@ -44,6 +45,12 @@ namespace EmbeddedBrowser.Tests
                 Wait.Until(() => control.BrowserIsLoading);
                 control.Stop();
                 Assert.False(control.BrowserIsLoading);
+
+                var closed = new Offscreen.BrowserControl(server.Url("/one"));
+                closed.PageLoadStart += (sender, e) => events.Append("closed ");
+                closed.Dispose();
+                Thread.Sleep(500);
+                Assert.DoesNotContain("closed", events.ToString());
             }
         }
 
@@ -81,6 +88,7 @@ namespace EmbeddedBrowser.Tests
 
             Assert.Equal("café", new LoadableHtml(App, "café", Encoding.GetEncoding("ISO-8859-1")).GetHtmlInUTF8());
             Assert.Equal("caf?", new LoadableHtml(App, "café", Encoding.ASCII).GetHtmlInUTF8());
+            Assert.Null(new LoadableHtml(App, null, Encoding.ASCII).GetHtmlInUTF8());
         }
 
         [Fact]

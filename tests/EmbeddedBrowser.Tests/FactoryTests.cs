@@ -70,6 +70,10 @@ namespace EmbeddedBrowser.Tests
 
             Assert.IsType<Offscreen.ApiBrowserControl>(control);
             Assert.Equal(new[] { "one.local", "three.local", "two.local" }, control.GetRegisteredApiBaseAddresses().Select(a => a.Host).OrderBy(h => h));
+
+            var given = new RecordingClient("https://one.local/");
+            RecordingClient.Xhr(Wait.Loaded(factory.CreateBrowserControl(given)), "GET", "https://one.local/items");
+            Assert.Single(given.Requests);
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace EmbeddedBrowser.Tests
             Assert.False(handler.OnBeforeBrowse(null, null, null, new Request("mailto:someone@x"), false));
             Assert.False(handler.OnBeforeBrowse(null, null, null, new Request("dummy:"), false));
 
-            Assert.True(handler.OnProtocolExecution(null, null, "myapp://open"));
+            Assert.False(handler.OnProtocolExecution(null, null, "myapp://open"));
             Assert.False(handler.OnProtocolExecution(null, null, "about:blank"));
         }
 

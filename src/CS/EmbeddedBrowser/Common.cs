@@ -63,7 +63,7 @@ namespace EmbeddedBrowser
 
         public static string GetHtmlInUTF8(this ILoadableHtml loadableHtml)
         {
-            if (loadableHtml.HtmlTextEncoding == Encoding.UTF8)
+            if (loadableHtml.Html == null || loadableHtml.HtmlTextEncoding == Encoding.UTF8)
             {
                 return loadableHtml.Html;
             }

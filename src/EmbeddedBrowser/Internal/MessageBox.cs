@@ -51,10 +51,12 @@ namespace EmbeddedBrowser.Internal
         /// </returns>
         public static DialogResult ShowMessageBox(string message, string caption, MessageBoxButtons buttons, MessageBoxDefaultButton defaultButton, MessageBoxIcon icon)
         {
-            var messageBoxForm = new MessageBoxForm();
-            messageBoxForm.InitializeValues(message, caption, GetButtonCollection(buttons), GetDefaultIndex(defaultButton), GetIconImage(icon));
-            messageBoxForm.BringToFront();
-            return messageBoxForm.ShowDialog();
+            using (var messageBoxForm = new MessageBoxForm())
+            {
+                messageBoxForm.InitializeValues(message, caption, GetButtonCollection(buttons), GetDefaultIndex(defaultButton), GetIconImage(icon));
+                messageBoxForm.BringToFront();
+                return messageBoxForm.ShowDialog();
+            }
         }
 
         /// <summary>
@@ -80,10 +82,12 @@ namespace EmbeddedBrowser.Internal
         /// </returns>
         public static DialogResult ShowMessageBox(string message, string caption, IList<Button> buttonCollection, int defaultButtonIndex, Image custom64x64Icon)
         {
-            var messageBoxForm = new MessageBoxForm();
-            messageBoxForm.InitializeValues(message, caption, buttonCollection, defaultButtonIndex, custom64x64Icon);
-            messageBoxForm.BringToFront();
-            return messageBoxForm.ShowDialog();
+            using (var messageBoxForm = new MessageBoxForm())
+            {
+                messageBoxForm.InitializeValues(message, caption, buttonCollection, defaultButtonIndex, custom64x64Icon);
+                messageBoxForm.BringToFront();
+                return messageBoxForm.ShowDialog();
+            }
         }
 
         private void InitializeValues(string message, string caption, IList<Button> buttonCollection, int defaultIndex, Image bitmap64x64 = null)

@@ -31,7 +31,7 @@ namespace EmbeddedBrowser.FromCefSharp.Handler
         /// <summary>
         /// Called for a url whose scheme the browser has no handler for.
         /// </summary>
-        /// <returns>True refuses the url; false leaves it to the browser, which launches nothing.</returns>
+        /// <returns>True lets the system's handler for the scheme open the url; false launches nothing.</returns>
         public virtual bool OnProtocolExecution(IWebBrowser browserControl, IBrowser browser, string url)
         {
             return false;

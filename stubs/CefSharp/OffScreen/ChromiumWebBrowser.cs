@@ -5,14 +5,21 @@ using System.Threading.Tasks;
 
 namespace CefSharp.OffScreen
 {
-    public class ChromiumWebBrowser : IWebBrowser, IBrowserHost
+    public class ChromiumWebBrowser : IWebBrowser, IBrowserHost, IDisposable
     {
         private readonly BrowserCore _core;
+        private volatile bool _disposed;
 
         public ChromiumWebBrowser(string address)
         {
             _core = new BrowserCore(this, address);
-            Task.Delay(100).ContinueWith(t => _core.Initialize(() => BrowserInitialized?.Invoke(this, EventArgs.Empty)));
+            Task.Delay(100).ContinueWith(t =>
+            {
+                if (!_disposed)
+                {
+                    _core.Initialize(() => BrowserInitialized?.Invoke(this, EventArgs.Empty));
+                }
+            });
         }
 
         BrowserCore IBrowserHost.Core { get { return _core; } }
@@ -37,6 +44,13 @@ namespace CefSharp.OffScreen
         public void Load(string url)
         {
             _core.Load(url);
+        }
+
+        /// <summary>Closes the browser: it initializes no more, and a load in flight ends.</summary>
+        public void Dispose()
+        {
+            _disposed = true;
+            _core.Stop();
         }
 
         public void RegisterJsObject(string name, object objectToBind)

@@ -157,7 +157,7 @@ namespace EmbeddedBrowser.Wpf
 
         public bool BrowserIsInitialized
         {
-            get { return _browser.IsInitialized; }
+            get { return _browser.IsBrowserInitialized; }
         }
 
         public bool CanExecuteJavascript

@@ -504,10 +504,7 @@ namespace EmbeddedBrowser.Classes
 
             if (apiRequestClient != null)
             {
-                if (!_apiRequestClients.ContainsKey(apiRequestClient.BaseAddress))
-                {
-                    _apiRequestClients.Add(apiRequestClient.BaseAddress, apiRequestClient);
-                }
+                _apiRequestClients[apiRequestClient.BaseAddress] = apiRequestClient;
             }
 
             IEnumerable<IHttpClient> apiRequestClients = null;

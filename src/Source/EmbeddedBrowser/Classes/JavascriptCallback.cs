@@ -16,7 +16,7 @@ namespace EmbeddedBrowser.Classes
         /// This parameter must be strongly typed as suggested above to explicitly comply with CefSharp requirements.</param>
         public JavascriptCallback(object callback)
         {
-            _callback = (CefSharp.IJavascriptCallback)callback;
+            _callback = callback as CefSharp.IJavascriptCallback;
             if (_callback == null)
             {
                 throw new ArgumentException("Callback object cannot be converted into a JavascriptCallback object.", nameof(callback));
