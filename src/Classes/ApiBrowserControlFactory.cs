@@ -109,8 +109,8 @@ namespace EmbeddedBrowser.Classes
                     apiRequestClient: apiRequestClient,
                     controlType: BrowserControlType.Default,
                     address: null,
-                    loadableHtml: (ILoadableHtml)null,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    loadableHtml: null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -136,7 +136,7 @@ namespace EmbeddedBrowser.Classes
                     apiRequestClient: apiRequestClient,
                     controlType: BrowserControlType.Default,
                     address: null,
-                    loadableHtml: (ILoadableHtml)null,
+                    loadableHtml: null,
                     bindingObject: bindingObject,
                     ignoreDefaults: ignoreDefaults);
         }
@@ -158,8 +158,8 @@ namespace EmbeddedBrowser.Classes
                     apiRequestClient: apiRequestClient,
                     controlType: BrowserControlType.Default,
                     address: address,
-                    loadableHtml: (ILoadableHtml)null,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    loadableHtml: null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -181,7 +181,7 @@ namespace EmbeddedBrowser.Classes
                     controlType: BrowserControlType.Default,
                     address: null,
                     loadableHtml: loadableHtml,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -209,7 +209,7 @@ namespace EmbeddedBrowser.Classes
                     apiRequestClient: apiRequestClient,
                     controlType: BrowserControlType.Default,
                     address: address,
-                    loadableHtml: (ILoadableHtml)null,
+                    loadableHtml: null,
                     bindingObject: bindingObject,
                     ignoreDefaults: ignoreDefaults);
         }
@@ -260,8 +260,8 @@ namespace EmbeddedBrowser.Classes
                     apiRequestClient: apiRequestClient,
                     controlType: controlType,
                     address: null,
-                    loadableHtml: (ILoadableHtml)null,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    loadableHtml: null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -289,7 +289,7 @@ namespace EmbeddedBrowser.Classes
                     apiRequestClient: apiRequestClient,
                     controlType: controlType,
                     address: null,
-                    loadableHtml: (ILoadableHtml)null,
+                    loadableHtml: null,
                     bindingObject: bindingObject,
                     ignoreDefaults: ignoreDefaults);
         }
@@ -313,8 +313,8 @@ namespace EmbeddedBrowser.Classes
                     apiRequestClient: apiRequestClient,
                     controlType: controlType,
                     address: address,
-                    loadableHtml: (ILoadableHtml)null,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    loadableHtml: null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -338,7 +338,7 @@ namespace EmbeddedBrowser.Classes
                     controlType: controlType,
                     address: null,
                     loadableHtml: loadableHtml,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -368,7 +368,7 @@ namespace EmbeddedBrowser.Classes
                     apiRequestClient: apiRequestClient,
                     controlType: controlType,
                     address: address,
-                    loadableHtml: (ILoadableHtml)null,
+                    loadableHtml: null,
                     bindingObject: bindingObject,
                     ignoreDefaults: ignoreDefaults);
         }
@@ -433,7 +433,7 @@ namespace EmbeddedBrowser.Classes
             IJavascriptBindingObject bindingObject,
             bool ignoreDefaults = false)
         {
-            var _apiRequestClients = new Dictionary<Uri, IHttpClient>();
+            var apiRequestClientsByBaseAddress = new Dictionary<Uri, IHttpClient>();
             var bindingObjects = new Dictionary<string, IJavascriptBindingObject>();
 
             if (!ignoreDefaults)
@@ -452,8 +452,7 @@ namespace EmbeddedBrowser.Classes
                         }
                         else
                         {
-                            Uri defaultUri = null;
-                            if (Uri.TryCreate(DefaultAddress, UriKind.Absolute, out defaultUri))
+                            if (Uri.TryCreate(DefaultAddress, UriKind.Absolute, out var defaultUri))
                             {
                                 loadableHtml = new LoadableHtml(defaultUri, DefaultHtml, System.Text.Encoding.UTF8);
                             }
@@ -472,9 +471,9 @@ namespace EmbeddedBrowser.Classes
 
                 foreach (var client in _defaultHttpClients)
                 {
-                    if (!_apiRequestClients.ContainsKey(client.BaseAddress))
+                    if (!apiRequestClientsByBaseAddress.ContainsKey(client.BaseAddress))
                     {
-                        _apiRequestClients.Add(client.BaseAddress, client);
+                        apiRequestClientsByBaseAddress.Add(client.BaseAddress, client);
                     }
                 }
             }
@@ -504,13 +503,13 @@ namespace EmbeddedBrowser.Classes
 
             if (apiRequestClient != null)
             {
-                _apiRequestClients[apiRequestClient.BaseAddress] = apiRequestClient;
+                apiRequestClientsByBaseAddress[apiRequestClient.BaseAddress] = apiRequestClient;
             }
 
             IEnumerable<IHttpClient> apiRequestClients = null;
-            if (_apiRequestClients.Count() > 0)
+            if (apiRequestClientsByBaseAddress.Count() > 0)
             {
-                apiRequestClients = _apiRequestClients.Values;
+                apiRequestClients = apiRequestClientsByBaseAddress.Values;
             }
 
             switch (controlType)

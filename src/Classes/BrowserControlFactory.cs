@@ -106,8 +106,8 @@ namespace EmbeddedBrowser.Classes
                 CreateBrowserControl(
                     controlType: BrowserControlType.Default,
                     address: null,
-                    loadableHtml: (ILoadableHtml)null,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    loadableHtml: null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -125,8 +125,8 @@ namespace EmbeddedBrowser.Classes
                 CreateBrowserControl(
                     controlType: controlType,
                     address: null,
-                    loadableHtml: (ILoadableHtml)null,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    loadableHtml: null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -146,8 +146,8 @@ namespace EmbeddedBrowser.Classes
                 CreateBrowserControl(
                     controlType: controlType,
                     address: address,
-                    loadableHtml: (ILoadableHtml)null,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    loadableHtml: null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -168,7 +168,7 @@ namespace EmbeddedBrowser.Classes
                     controlType: controlType,
                     address: null,
                     loadableHtml: loadableHtml,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -204,7 +204,7 @@ namespace EmbeddedBrowser.Classes
                 CreateBrowserControl(
                     controlType: controlType,
                     address: address,
-                    loadableHtml: (ILoadableHtml)null,
+                    loadableHtml: null,
                     bindingObject: bindingObject,
                     ignoreDefaults: ignoreDefaults);
         }
@@ -264,7 +264,7 @@ namespace EmbeddedBrowser.Classes
                 CreateBrowserControl(
                     controlType: BrowserControlType.Default,
                     address: null,
-                    loadableHtml: (ILoadableHtml)null,
+                    loadableHtml: null,
                     bindingObject: bindingObject,
                     ignoreDefaults: ignoreDefaults);
         }
@@ -282,8 +282,8 @@ namespace EmbeddedBrowser.Classes
                 CreateBrowserControl(
                     controlType: BrowserControlType.Default,
                     address: address,
-                    loadableHtml: (ILoadableHtml)null,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    loadableHtml: null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -301,7 +301,7 @@ namespace EmbeddedBrowser.Classes
                     controlType: BrowserControlType.Default,
                     address: null,
                     loadableHtml: loadableHtml,
-                    bindingObject: (IJavascriptBindingObject)null,
+                    bindingObject: null,
                     ignoreDefaults: ignoreDefaults);
         }
 
@@ -334,7 +334,7 @@ namespace EmbeddedBrowser.Classes
                 CreateBrowserControl(
                     controlType: BrowserControlType.Default,
                     address: address,
-                    loadableHtml: (ILoadableHtml)null,
+                    loadableHtml: null,
                     bindingObject: bindingObject,
                     ignoreDefaults: ignoreDefaults);
         }
@@ -421,8 +421,7 @@ namespace EmbeddedBrowser.Classes
                         }
                         else
                         {
-                            Uri defaultUri = null;
-                            if (Uri.TryCreate(DefaultAddress, UriKind.Absolute, out defaultUri))
+                            if (Uri.TryCreate(DefaultAddress, UriKind.Absolute, out var defaultUri))
                             {
                                 loadableHtml = new LoadableHtml(defaultUri, DefaultHtml, System.Text.Encoding.UTF8);
                             }

@@ -140,8 +140,7 @@ namespace EmbeddedBrowser.Internal
             if (Handlers.ContainsKey(request.Url))
                 return null;
 
-            Uri requestUrl = null;
-            if (!Uri.TryCreate(request.Url, UriKind.Absolute, out requestUrl))
+            if (!Uri.TryCreate(request.Url, UriKind.Absolute, out var requestUrl))
             {
                 return null;
             }
@@ -220,8 +219,7 @@ namespace EmbeddedBrowser.Internal
                         }
                         ByteArrayContent postBinaryContent = new ByteArrayContent(byteList.ToArray());
 
-                        MediaTypeHeaderValue mediaType = null;
-                        MediaTypeHeaderValue.TryParse(contentType, out mediaType);
+                        MediaTypeHeaderValue.TryParse(contentType, out var mediaType);
                         postBinaryContent.Headers.ContentType = mediaType;
 
                         response = httpClient.SendAsync(method, request.Url, postBinaryContent).Result;

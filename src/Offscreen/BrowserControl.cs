@@ -45,11 +45,10 @@ namespace EmbeddedBrowser.Offscreen
             IResourceHandlerFactory resourceHandlerFactory,
             IRequestHandler requestHandler)
         {
-            var browserControl = this;
             var browser = new ChromiumWebBrowser(loadableHtml != null ? "dummy:" : (address ?? "about:blank"));
             browser.ResourceHandlerFactory = resourceHandlerFactory ?? new DefaultResourceHandlerFactory();
             browser.RequestHandler = requestHandler ?? new CustomRequestHandler();
-            browserControl._browser = browser;
+            _browser = browser;
 
             if (bindingObjects != null)
             {
