@@ -144,8 +144,8 @@ namespace EmbeddedBrowser.Internal
             message.AppendLine();
             message.AppendLine("Your choice to proceed will persist for this certificate until the Client is closed.");
             message.AppendLine();
-            bool anyhow = Uri.TryCreate(requestUrl, UriKind.RelativeOrAbsolute, out var uri);
-            message.AppendLine($"Page Url: {(anyhow && uri.IsAbsoluteUri ? uri.AbsoluteUri.Split('#')[0].Split('?')[0] : requestUrl)}");
+            bool isUri = Uri.TryCreate(requestUrl, UriKind.RelativeOrAbsolute, out var uri);
+            message.AppendLine($"Page Url: {(isUri && uri.IsAbsoluteUri ? uri.AbsoluteUri.Split('#')[0].Split('?')[0] : requestUrl)}");
             message.AppendLine();
             message.AppendLine("Certificate Info:");
             message.AppendLine(sslInfo.X509Certificate.ToString());

@@ -9,7 +9,7 @@ namespace EmbeddedBrowser.WinForms
     public sealed class ApiBrowserControl : 
         BrowserControl, IAuthenticatedBrowserControl
     {
-        private EmbeddedBrowser.Internal.CustomResourceHandlerFactory _customResourcehandler;
+        private EmbeddedBrowser.Internal.CustomResourceHandlerFactory _customResourceHandlerFactory;
 
         #region Set API request client(s)
         public ApiBrowserControl()
@@ -47,14 +47,14 @@ namespace EmbeddedBrowser.WinForms
         internal ApiBrowserControl(IEnumerable<IHttpClient> apiRequestRouters, string address, ILoadableHtml loadableHtml, IEnumerable<IJavascriptBindingObject> bindingObjects)
             : base(address, loadableHtml, bindingObjects, new EmbeddedBrowser.Internal.CustomResourceHandlerFactory(apiRequestRouters), null, null)
         {
-            _customResourcehandler = _browser.ResourceHandlerFactory as EmbeddedBrowser.Internal.CustomResourceHandlerFactory;
+            _customResourceHandlerFactory = _browser.ResourceHandlerFactory as EmbeddedBrowser.Internal.CustomResourceHandlerFactory;
         }
 
         #region IAuthenticatedBrowserControl members
 
         public bool AddApiRequestClient(IHttpClient apiRequestClient)
         {
-            return _customResourcehandler.AddHttpClient(apiRequestClient);
+            return _customResourceHandlerFactory.AddHttpClient(apiRequestClient);
         }
 
         public bool AddApiRequestClients(IEnumerable<IHttpClient> apiRequestClients)
@@ -63,7 +63,7 @@ namespace EmbeddedBrowser.WinForms
 
             foreach (var requestClient in apiRequestClients)
             {
-                if (!_customResourcehandler.AddHttpClient(requestClient))
+                if (!_customResourceHandlerFactory.AddHttpClient(requestClient))
                 {
                     hasAddedAll = false;
                 }
@@ -74,12 +74,12 @@ namespace EmbeddedBrowser.WinForms
 
         public IReadOnlyCollection<Uri> GetRegisteredApiBaseAddresses()
         {
-            return _customResourcehandler.GetRegisteredAddresses();
+            return _customResourceHandlerFactory.GetRegisteredAddresses();
         }
 
         public bool RemoveApiRequestClient(IHttpClient apiRequestClient)
         {
-            return _customResourcehandler.RemoveHttpClient(apiRequestClient.BaseAddress) > 0;
+            return _customResourceHandlerFactory.RemoveHttpClient(apiRequestClient.BaseAddress) > 0;
         }
 
         public bool RemoveApiRequestClients(IEnumerable<IHttpClient> apiRequestClients)
@@ -88,7 +88,7 @@ namespace EmbeddedBrowser.WinForms
 
             foreach (var requestClient in apiRequestClients)
             {
-                removalCount += _customResourcehandler.RemoveHttpClient(requestClient.BaseAddress);
+                removalCount += _customResourceHandlerFactory.RemoveHttpClient(requestClient.BaseAddress);
             }
 
             return removalCount > 0;
@@ -96,7 +96,7 @@ namespace EmbeddedBrowser.WinForms
 
         public bool RemoveApiRequestClient(Uri apiRequestClientBaseAddress)
         {
-            return _customResourcehandler.RemoveHttpClient(apiRequestClientBaseAddress) > 0;
+            return _customResourceHandlerFactory.RemoveHttpClient(apiRequestClientBaseAddress) > 0;
         }
 
         public bool RemoveApiRequestClients(IEnumerable<Uri> apiRequestClientBaseAddresses)
@@ -105,7 +105,7 @@ namespace EmbeddedBrowser.WinForms
 
             foreach (var requestClientBaseAddress in apiRequestClientBaseAddresses)
             {
-                removalCount += _customResourcehandler.RemoveHttpClient(requestClientBaseAddress);
+                removalCount += _customResourceHandlerFactory.RemoveHttpClient(requestClientBaseAddress);
             }
 
             return removalCount > 0;
@@ -113,11 +113,11 @@ namespace EmbeddedBrowser.WinForms
 
         public void SetApiRequestClients(IEnumerable<IHttpClient> apiRequestClients)
         {
-            _customResourcehandler.RemoveAllHttpClients();
+            _customResourceHandlerFactory.RemoveAllHttpClients();
 
             foreach (var client in apiRequestClients)
             {
-                _customResourcehandler.AddHttpClient(client);
+                _customResourceHandlerFactory.AddHttpClient(client);
             }
         }
         #endregion

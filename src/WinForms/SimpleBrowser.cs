@@ -33,7 +33,7 @@ namespace EmbeddedBrowser.WinForms
         /// <summary>
         /// Adds a new BrowserControl, set to the desired ILoadableHTML/>
         /// </summary>
-        /// <param name="loadableHtml">The IHtmlLoadable object to be loaded.</param>
+        /// <param name="loadableHtml">The ILoadableHtml object to be loaded.</param>
         public SimpleBrowser(ILoadableHtml loadableHtml)
             : this(new BrowserControl(loadableHtml))
         {
@@ -58,7 +58,7 @@ namespace EmbeddedBrowser.WinForms
         /// <summary>
         /// Adds a new BrowserControl to the form, set to the specified loadable, and initializes a javascript binding with the specified name and object.
         /// </summary>
-        /// <param name="loadableHtml">The IHtmlLoadable object to be loaded.</param>
+        /// <param name="loadableHtml">The ILoadableHtml object to be loaded.</param>
         /// <param name="bindingObject">The javascript binding object.</param>
         public SimpleBrowser(ILoadableHtml loadableHtml, IJavascriptBindingObject bindingObject)
             : this(new BrowserControl(loadableHtml, bindingObject))

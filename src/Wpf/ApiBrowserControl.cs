@@ -11,7 +11,7 @@ namespace EmbeddedBrowser.Wpf
 {
     public class ApiBrowserControl : BrowserControl, IAuthenticatedBrowserControl
     {
-        private CustomResourceHandlerFactory _customResourcehandler;
+        private CustomResourceHandlerFactory _customResourceHandlerFactory;
 
         public ApiBrowserControl()
             : this(null, null, null, null)
@@ -54,12 +54,12 @@ namespace EmbeddedBrowser.Wpf
         public ApiBrowserControl(IEnumerable<IHttpClient> apiRequestRouters, string address, ILoadableHtml loadableHtml, IEnumerable<IJavascriptBindingObject> bindingObjects)
             : base(address, loadableHtml, bindingObjects, new CustomResourceHandlerFactory(apiRequestRouters), null, null)
         {
-            _customResourcehandler = _browser.ResourceHandlerFactory as CustomResourceHandlerFactory;
+            _customResourceHandlerFactory = _browser.ResourceHandlerFactory as CustomResourceHandlerFactory;
         }
 
         public bool AddApiRequestClient(IHttpClient apiRequestClient)
         {
-            return _customResourcehandler.AddHttpClient(apiRequestClient);
+            return _customResourceHandlerFactory.AddHttpClient(apiRequestClient);
         }
 
         public bool AddApiRequestClients(IEnumerable<IHttpClient> apiRequestClients)
@@ -68,7 +68,7 @@ namespace EmbeddedBrowser.Wpf
 
             foreach (var apiRequestClient in apiRequestClients)
             {
-                if (!_customResourcehandler.AddHttpClient(apiRequestClient))
+                if (!_customResourceHandlerFactory.AddHttpClient(apiRequestClient))
                 {
                     allAdded = false;
                 }
@@ -79,12 +79,12 @@ namespace EmbeddedBrowser.Wpf
 
         public IReadOnlyCollection<Uri> GetRegisteredApiBaseAddresses()
         {
-            return _customResourcehandler.GetRegisteredAddresses();
+            return _customResourceHandlerFactory.GetRegisteredAddresses();
         }
 
         public bool RemoveApiRequestClient(IHttpClient apiRequestClient)
         {
-            return _customResourcehandler.RemoveHttpClient(apiRequestClient.BaseAddress) > 0;
+            return _customResourceHandlerFactory.RemoveHttpClient(apiRequestClient.BaseAddress) > 0;
         }
 
         public bool RemoveApiRequestClients(IEnumerable<IHttpClient> apiRequestClients)
@@ -93,7 +93,7 @@ namespace EmbeddedBrowser.Wpf
 
             foreach (var apiRequestClient in apiRequestClients)
             {
-                removed += _customResourcehandler.RemoveHttpClient(apiRequestClient.BaseAddress);
+                removed += _customResourceHandlerFactory.RemoveHttpClient(apiRequestClient.BaseAddress);
             }
 
             return removed > 0;
@@ -101,7 +101,7 @@ namespace EmbeddedBrowser.Wpf
 
         public bool RemoveApiRequestClient(Uri apiRequestClientBaseAddress)
         {
-            return _customResourcehandler.RemoveHttpClient(apiRequestClientBaseAddress) > 0;
+            return _customResourceHandlerFactory.RemoveHttpClient(apiRequestClientBaseAddress) > 0;
         }
 
         public bool RemoveApiRequestClients(IEnumerable<Uri> apiRequestClientBaseAddresses)
@@ -110,7 +110,7 @@ namespace EmbeddedBrowser.Wpf
 
             foreach (var apiRequestClientBaseAddress in apiRequestClientBaseAddresses)
             {
-                removed += _customResourcehandler.RemoveHttpClient(apiRequestClientBaseAddress);
+                removed += _customResourceHandlerFactory.RemoveHttpClient(apiRequestClientBaseAddress);
             }
 
             return removed > 0;
@@ -118,7 +118,7 @@ namespace EmbeddedBrowser.Wpf
 
         public void SetApiRequestClients(IEnumerable<IHttpClient> apiRequestClients)
         {
-            _customResourcehandler.RemoveAllHttpClients();
+            _customResourceHandlerFactory.RemoveAllHttpClients();
 
             if (apiRequestClients == null)
             {
@@ -127,7 +127,7 @@ namespace EmbeddedBrowser.Wpf
 
             foreach (var apiRequestClient in apiRequestClients)
             {
-                _customResourcehandler.AddHttpClient(apiRequestClient);
+                _customResourceHandlerFactory.AddHttpClient(apiRequestClient);
             }
         }
 

@@ -68,11 +68,11 @@ namespace EmbeddedBrowser.Wpf
         }
 
         internal BrowserControl(string address, ILoadableHtml loadableHtml, IEnumerable<IJavascriptBindingObject> bindingObjects, 
-            IResourceHandlerFactory resourcehandlerFactory, IRequestHandler requestHandler, IContextMenuHandler contextMenuHandler)
+            IResourceHandlerFactory resourceHandlerFactory, IRequestHandler requestHandler, IContextMenuHandler contextMenuHandler)
         {
             _browser = new ChromiumWebBrowser()
             {
-                ResourceHandlerFactory = resourcehandlerFactory ?? new DefaultResourceHandlerFactory(),
+                ResourceHandlerFactory = resourceHandlerFactory ?? new DefaultResourceHandlerFactory(),
                 RequestHandler = requestHandler ?? new CustomRequestHandler(),
                 MenuHandler = contextMenuHandler ?? new DoNotShowContextMenuHandler()
             };
